@@ -434,8 +434,12 @@ namespace IXVEVO.Vision.HW.Cntrl
         {
 
             CDXDataContract coreData = new CDXDataContract();
-            // Only a task name goes into this request, with no registry path set.
+            // The request carries the instance path, built as in
+            // GetDeviceInstanceIDPathRegistryValueWFusion, and keyName as the one name in its
+            // RegistryData.
             coreData.CoreData.TaskName = StringTable.GetText229();
+            coreData.CoreData.DeviceInfo.RegistryAccessData.PathName = StringTable.GetText228() + path;
+            coreData.CoreData.DeviceInfo.RegistryAccessData.RegistryData[keyName] = string.Empty;
             var data = Task.Run(async () =>
             {
                 return await ConnectorHelper.CDXConnection(coreData.Serialize());
