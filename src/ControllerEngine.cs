@@ -38,6 +38,11 @@ namespace IXVEVO.Vision.HW.Cntrl
             _classGuid = classGuid;
             _devInst = devInst;
             logEventSndr = new LoggerEventSvc();
+            LogOut.EventSender.Notify += OnNotifyHandler;
+            LogOut.EventSender.Result += OnResultHandler;
+            LogOut.EventSender.Error += OnErrorHandler;
+            LogOut.EventSender.Warning += OnWarningHandler;
+            LogOut.EventSender.PercentageUpdate += OnPercentageUpdateHandler;
             ResultItem = new LogItem();
         }
 

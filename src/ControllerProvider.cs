@@ -147,6 +147,11 @@ namespace IXVEVO.Vision.HW.Cntrl
                 // A new engine is built on every call with controller number 0, and the result is
                 // whatever its SetEnabledState reports.
                 ControllerEngine controllerEngine = new ControllerEngine(DeviceID, DeviceInstanceID, ClassGUID, 0, StringTable.GetText0());
+                controllerEngine.LogEventSender.Notify += OnNotify;
+                controllerEngine.LogEventSender.Result += OnResult;
+                controllerEngine.LogEventSender.Error += OnError;
+                controllerEngine.LogEventSender.Warning += OnWarning;
+                controllerEngine.LogEventSender.PercentageUpdate += OnPercentageUpdate;
                 retVal = controllerEngine.SetEnabledState(enabledState);
             }
             return retVal;

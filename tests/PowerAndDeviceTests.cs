@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 
 using IXVEVO.Vision.HW.Cntrl;
+using IXVEVO.Vision.Utils.Logging;
 
 using Xunit;
 
@@ -54,6 +56,20 @@ namespace HwCntlLib.Tests
             provider.DeviceInstanceID = null;
             Assert.False(provider.SetEnabledState(false));
             Assert.DoesNotContain("disabled", host.Text);
+        }
+
+        [Fact]
+        public void EngineMessagesReachTheProvidersLogEventSender()
+        {
+            new TestHost("device|" + NetClass + "|" + NicInstance + "|enabled");
+            provider.DeviceID = @"PCI\VEN_8086&DEV_15BB";
+            provider.DeviceInstanceID = NicInstance;
+            provider.ClassGUID = NetClass;
+            List<string> heard = new List<string>();
+            provider.LogEventSender.Notify += (sender, e) => heard.Add(e.Item.Text);
+
+            Assert.True(provider.SetEnabledState(false));
+            Assert.Contains("ControllerEngine:SetEnabledStateOfInstance", heard);
         }
     }
 }
