@@ -57,14 +57,14 @@ namespace HwCntlLib.Tests
         }
 
         [Fact]
-        public void RawRequestsPassThroughTheController()
+        public async System.Threading.Tasks.Task RawRequestsPassThroughTheController()
         {
             CDXDataContract request = new CDXDataContract();
             request.CoreData.TaskName = "ReadKey";
             request.CoreData.DeviceInfo.RegistryAccessData.PathName = "Text225" + ClassGuid;
 
             CDXDataContract answer = new CDXDataContract();
-            answer.Deserialize(provider.CDXConnectionThroughController(request.Serialize()).Result);
+            answer.Deserialize(await provider.CDXConnectionThroughController(request.Serialize()));
 
             Assert.Equal("ReadKey", answer.CoreData.TaskName);
             Assert.Equal("TestClass", answer.CoreData.DeviceInfo.RegistryAccessData.RegistryData["Class"]);
