@@ -117,8 +117,7 @@ namespace IXVEVO.Vision.HW.Cntrl
                 if (instanceIndex != -1)
                 {
                     // Get a matching device info structure by InstanceID.
-                    SetEnabledStateOfInstance(deviceInfoSet, deviceInfoData[instanceIndex], enable);
-                    returnVal = true;
+                    returnVal = SetEnabledStateOfInstance(deviceInfoSet, deviceInfoData[instanceIndex], enable);
                 }
             }
             finally
@@ -137,7 +136,7 @@ namespace IXVEVO.Vision.HW.Cntrl
             return returnVal;
         }
 
-        private void SetEnabledStateOfInstance(SafeDeviceInfoSetHandle deviceInfoSet, SetupDiDeviceInfo deviceInfoObject, bool enable)
+        private bool SetEnabledStateOfInstance(SafeDeviceInfoSetHandle deviceInfoSet, SetupDiDeviceInfo deviceInfoObject, bool enable)
         {
             LogOut.Dbg3(0, "ControllerEngine:SetEnabledStateOfInstance", 0);
 
@@ -174,17 +173,18 @@ namespace IXVEVO.Vision.HW.Cntrl
                 {
                     LogOut.Error(22, string.Format("Unable to enable/disable ({0}, {1}). Try running the utility in a command prompt with Administrator privileges.", 
                         _deviceID, _deviceInstanceID), 0);
-                    return;
+                    return false;
                 }
                 else if(lastError >= -536870400 && lastError <= -536870331)
                 {
                     LogOut.Error(23, string.Format("Unable to Disable/Enable device. SetupApiError={0}.", (SetupApiError)lastError),0);
-                    return;
+                    return false;
                 }
                 LogOut.Error(24, string.Format("Unable to enable/disable ({0}, {1}), Last Pinvoke Win32Error={2}", 
                     _deviceID, _deviceInstanceID, Marshal.GetLastWin32Error()),0);
-                
+                return false;
             }
+            return true;
         }
 
         //----------- IController Dictionary members ----------

@@ -40,7 +40,7 @@ namespace HwCntlLib.Tests
         public void SetEnabledStateDisablesAndEnablesTheDevice()
         {
             TestHost host = new TestHost("device|" + NetClass + "|" + NicInstance + "|enabled",
-                "device|" + NetClass + "|PCI\\VEN_10EC&DEV_8168\\01|enabled");
+                "device|" + NetClass + "|PCI\\VEN_10EC&DEV_8168\\01|enabled", "device|" + NetClass + "|PCI\\VEN_8086&DEV_1502\\00|fixed");
             provider.DeviceID = @"PCI\VEN_8086&DEV_15BB";
             provider.DeviceInstanceID = NicInstance;
             provider.ClassGUID = NetClass;
@@ -52,6 +52,9 @@ namespace HwCntlLib.Tests
             Assert.Contains(NicInstance + "|enabled", host.Text);
 
             provider.DeviceInstanceID = @"PCI\VEN_8086&DEV_0000\00";
+            Assert.False(provider.SetEnabledState(false));
+            // The class installer refuses a device that cannot be disabled.
+            provider.DeviceInstanceID = @"PCI\VEN_8086&DEV_1502\00";
             Assert.False(provider.SetEnabledState(false));
             provider.DeviceInstanceID = null;
             Assert.False(provider.SetEnabledState(false));

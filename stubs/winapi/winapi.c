@@ -44,6 +44,7 @@ typedef struct {
 #define HIDP_STATUS_INVALID_PREPARSED_DATA ((NTSTATUS)0xC0110001u)
 #define ERROR_DI_BAD_PATH 0xE0000214u
 #define ERROR_NO_CLASSINSTALL_PARAMS 0xE0000215u
+#define ERROR_NOT_DISABLEABLE 0xE0000231u
 enum { DIGCF_DEVICEINTERFACE = 0x10, DIF_PROPERTYCHANGE = 0x12, DICS_ENABLE = 1, DICS_DISABLE = 2, SPINT_ACTIVE = 1 };
 enum {
     ERROR_FILE_NOT_FOUND = 2, ERROR_ACCESS_DENIED = 5, ERROR_INVALID_HANDLE = 6, ERROR_NOT_ENOUGH_MEMORY = 8,
@@ -55,7 +56,7 @@ static const GUID hid_guid = { 0x4D1E55B2, 0xF16F, 0x11CF, { 0x88, 0xCB, 0x00, 0
 
 /* ---- host description ---- */
 #define MAXREPORT 4096
-typedef struct { GUID cls; char id[256]; int has_params; SP_PROPCHANGE_PARAMS params; } Device;
+typedef struct { GUID cls; char id[256]; int fixed, has_params; SP_PROPCHANGE_PARAMS params; } Device;
 typedef struct { char path[4096], mfr[256], prod[256], serial[256]; unsigned long vid, pid, in_len, out_len, feat_len; } Hid;
 typedef struct { int has_ac, has_scheme, ndev, nhid; unsigned long ac; GUID scheme; Device *dev; Hid *hid; } Host;
 
@@ -122,6 +123,7 @@ static int load(Host *h)
             Device d = { 0 }, *p;
             if (!parse_guid(f[1], &d.cls) || !(p = realloc(h->dev, (h->ndev + 1) * sizeof *p))) continue;
             snprintf(d.id, sizeof d.id, "%s", f[2]);
+            d.fixed = !strcmp(f[3], "fixed");
             (h->dev = p)[h->ndev++] = d;
         } else if (!strcmp(f[0], "hid") && n >= 10) {
             Hid d, *p;
@@ -375,6 +377,7 @@ BOOL SetupDiCallClassInstaller(DWORD function, HDEVINFO hs, SP_DEVINFO_DATA *d)
     change = dev->params.StateChange;
     if (dev->params.ClassInstallHeader.InstallFunction != DIF_PROPERTYCHANGE
         || (change != DICS_ENABLE && change != DICS_DISABLE)) return ok();
+    if (dev->fixed) return change == DICS_DISABLE ? fail(ERROR_NOT_DISABLEABLE) : ok(); /* always enabled */
     err = set_state(dev, change == DICS_ENABLE ? "enabled" : "disabled");
     return err ? fail(err) : ok();
 }
