@@ -334,7 +334,8 @@ namespace IXVEVO.Vision.HW.Cntrl
             }
             private void SerialiseDataAlt()
             {
-                foreach (Microsoft.Management.Infrastructure.CimInstance queryObj in Microsoft.Management.Infrastructure.CimSession.Create(null).QueryInstances(@"root\WMI", "WQL", "SELECT * FROM MSSMBios_RawSMBiosTables"))
+                using (var session = Microsoft.Management.Infrastructure.CimSession.Create(null))
+                foreach (Microsoft.Management.Infrastructure.CimInstance queryObj in session.QueryInstances(@"root\WMI", "WQL", "SELECT * FROM MSSMBios_RawSMBiosTables"))
                 {
                     _data = queryObj.CimInstanceProperties["SMBiosData"].Value as byte[];
                     var count = (uint)queryObj.CimInstanceProperties["Size"].Value;
@@ -566,7 +567,8 @@ namespace IXVEVO.Vision.HW.Cntrl
             }
             uint GetProcessorModel()
             {
-                foreach (Microsoft.Management.Infrastructure.CimInstance queryObj in Microsoft.Management.Infrastructure.CimSession.Create(null).QueryInstances(@"root\cimv2", "WQL", "Select Name from MSFT_PhysicalProcessor"))
+                using (var session = Microsoft.Management.Infrastructure.CimSession.Create(null))
+                foreach (Microsoft.Management.Infrastructure.CimInstance queryObj in session.QueryInstances(@"root\cimv2", "WQL", "Select Name from MSFT_PhysicalProcessor"))
                 {
                     var procName = queryObj.CimInstanceProperties["Name"].Value as string;
                     if (!string.IsNullOrWhiteSpace(procName))

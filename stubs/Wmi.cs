@@ -83,7 +83,7 @@ namespace Microsoft.Management.Infrastructure
 {
     using System.Management;
 
-    public class CimSession
+    public class CimSession : IDisposable
     {
         public static CimSession Create(string computerName)
         {
@@ -93,6 +93,11 @@ namespace Microsoft.Management.Infrastructure
         public IEnumerable<CimInstance> QueryInstances(string namespaceName, string queryDialect, string queryExpression)
         {
             return WmiHost.QueryInstances(queryExpression).Select(properties => new CimInstance(properties)).ToList();
+        }
+
+        // Each query reads its files and closes them, so a session holds nothing to release.
+        public void Dispose()
+        {
         }
     }
 
