@@ -530,7 +530,8 @@ namespace IXVEVO.Vision.HW.Cntrl
 
             void handleBaseBoard(int index, string[] strTable, int count)
             {
-                Product = strTable[_data[index + 5]].Substring(0, 4);
+                var product = strTable[_data[index + 5]];
+                Product = product?.Substring(0, Math.Min(4, product.Length));
                 SystemBoardCTNumber = strTable[_data[index + 7]];
             }
 
@@ -584,7 +585,7 @@ namespace IXVEVO.Vision.HW.Cntrl
                     return 0;
                 }
 
-                var match = System.Text.RegularExpressions.Regex.Match(CPUString, @".*(\d+)\w+.*", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                var match = System.Text.RegularExpressions.Regex.Match(CPUString, @".*?(\d{3,})\w*.*", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 uint ModelNumber;
                 if (match.Success && uint.TryParse(match.Groups[1].Value, out ModelNumber))
                 {
@@ -717,7 +718,8 @@ namespace IXVEVO.Vision.HW.Cntrl
 
             void handleMemoryArrays(int index, string[] strTable, int count)
             {
-                string[] badType = new string[] { "Other", "Unknown", "DDR", "DDR2", "DDR2 SB FB-DIMM", "DDR3", "FBD2", "DDR4" };
+                // Memory Error Correction codes, from 01h.
+                string[] badType = new string[] { "Memory Type Unknown", "Other", "Unknown", "None", "Parity", "Single-bit ECC", "Multi-bit ECC", "CRC" };
                 var TypeStr = GetMemoryType(badType, badType.Length, _data[index + 6]);
                 ECC.Add(TypeStr);
                 uint MaxMemoryCapabilityVal = getDword(_data, index + 7);
@@ -745,10 +747,10 @@ namespace IXVEVO.Vision.HW.Cntrl
             }
             void handleMemoryDevices(int index, string[] strTable, int count)
             {
-                string[] memoryTypeStr = new string[] { "Other", "Unknown", "DDR", "DDR2", "SB@2FB@5ECC DDR@6DDR", "DDR3", "FBD2", "DDR4", "LPDDR3", "LPDDR4", "Logical non volatile", "HBM", "HBM2", "DDR5",
-                    "LPDDR5", "DDR5 ECC (ECC bits off-die)", "DDR5 ECC (ECC bits inline)", "HBM3", "DDR Soldered (RC bit A)", "DDR Soldered (RC bit B)", "DDR Soldered (RC bit C)", "DDR Soldered (RC bit D)",
-                    "DDR Soldered (RC bit E)", "DDR Soldered (RC bit F)", "DDR Soldered (RC bit 10)", "DDR Soldered (RC bit 11)", "DDR Soldered (RC bit 12)", "DDR Soldered (RC bit 13)", "DDR Soldered (RC bit 14)",
-                    "DDR Soldered (RC bit 15)" };
+                // Memory Type codes, from 01h; memoryTypeStr[2] is "Unknown", the type of an empty slot.
+                string[] memoryTypeStr = new string[] { "Memory Type Unknown", "Other", "Unknown", "DRAM", "EDRAM", "VRAM", "SRAM", "RAM", "ROM", "FLASH", "EEPROM", "FEPROM", "EPROM",
+                    "CDRAM", "3DRAM", "SDRAM", "SGRAM", "RDRAM", "DDR", "DDR2", "DDR2 FB-DIMM", "Reserved", "Reserved", "Reserved", "DDR3", "FBD2", "DDR4", "LPDDR", "LPDDR2",
+                    "LPDDR3", "LPDDR4", "Logical non volatile", "HBM", "HBM2", "DDR5", "LPDDR5", "HBM3" };
                 var MemRankIndex = (index + 27);
                 uint MemRankVal = (uint)(_data[MemRankIndex] & 0xF);
                 uint SpeedVal = getWord(_data, index + 10);
@@ -814,12 +816,14 @@ namespace IXVEVO.Vision.HW.Cntrl
                 var characchar = getQword(_data, index + 10);
                 Bios = new SysBios
                 {
-                    Length = strTable[_data[index + 1]],
+                    Length = _data[index + 1].ToString(),
                     Handle = BiosStartingAddress,
                     Vendor = strTable[_data[index + 4]],
                     BiosVersion = strTable[_data[index + 5]],
                     BiosReleaseDate = strTable[_data[index + 8]],
-                    BiosROMSize = strTable[_data[index + 9]],
+                    // In K: 64K * (n + 1), or for FFh the extended size at 18h (bits 13:0, in MB, or in GB when bits 15:14 are 01b).
+                    BiosROMSize = (_data[index + 9] != 0xFF || _data[index + 1] < 0x1A ? (_data[index + 9] + 1) * 64L
+                        : (getWord(_data, index + 0x18) & 0x3FFF) * (getWord(_data, index + 0x18) >> 14 == 1 ? 1024L * 1024 : 1024)).ToString(),
                     BiosCharacteristics = characchar
                 };
             }

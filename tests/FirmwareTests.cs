@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 
 using IXVEVO.Vision.HW.Cntrl;
@@ -56,7 +58,7 @@ namespace HwCntlLib.Tests
             Assert.Equal("000906A4", processor.CPUStep);
             Assert.Equal(new[] { 10, 10, 100, 4800, 1800, 0xC6 },
                 new[] { processor.NumOfCores, processor.EnabledCores, processor.ExternalClock, processor.MaxClockSpeed, processor.CurclockSpeed, (int)processor.FamilyID });
-            Assert.Equal(5u, processor.ModelID);
+            Assert.Equal(1265u, processor.ModelID);
             Assert.Equal(1, smbios.ActualProccesorCount);
             Assert.Equal(1, smbios.LogicalProcessorCount);
 
@@ -64,7 +66,7 @@ namespace HwCntlLib.Tests
             Assert.Equal(new[] { "1280" }, smbios.L2Cache);
             Assert.Equal(new[] { "12288" }, smbios.L3Cache);
             Assert.Equal(new[] { 2u }, smbios.NumOfMemoryDevices);
-            Assert.Single(smbios.ECC);
+            Assert.Equal(new[] { "None" }, smbios.ECC);
 
             ControllerEngine.Memory memory = Assert.Single(smbios.SystemMemory);
             Assert.Equal("16384", memory.Size);
@@ -79,8 +81,22 @@ namespace HwCntlLib.Tests
             Assert.Equal("Test BIOS Vendor", smbios.Bios.Vendor);
             Assert.Equal("T70 Ver. 01.02.03", smbios.Bios.BiosVersion);
             Assert.Equal("01/02/2026", smbios.Bios.BiosReleaseDate);
+            Assert.Equal("32768", smbios.Bios.BiosROMSize);
             Assert.Equal(0x7F0B9880, smbios.Bios.BiosCharacteristics);
             Assert.Equal(new[] { "OEM string one", "OEM string two" }, smbios.OEMStrings.ToArray());
+        }
+
+        [Fact]
+        public void BaseboardProductShorterThanFourIsKept()
+        {
+            Assert.Equal("8724", ControllerEngine.SMBIOSDiscovery.Instance.Product);
+            string table = Path.GetTempFileName();
+            File.WriteAllBytes(table, SmbiosTables.Build("87"));
+            Environment.SetEnvironmentVariable("HWCNTL_SMBIOS_TABLE", table);
+
+            // A discovery of its own, on this table: the shared instance is built once per process.
+            object smbios = Activator.CreateInstance(typeof(ControllerEngine.SMBIOSDiscovery), true);
+            Assert.Equal("87", ((ControllerEngine.SMBIOSDiscovery)smbios).Product);
         }
 
         [Fact]

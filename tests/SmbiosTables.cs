@@ -32,17 +32,17 @@ namespace HwCntlLib.Tests
             return path;
         }
 
-        public static byte[] Build()
+        public static byte[] Build(string boardProduct = "8724 Board")
         {
             List<byte> data = new List<byte>();
-            // BIOS: vendor, version, starting segment, release date, ROM size, characteristics.
-            Add(data, 0, Bytes(1, 2, 0x00, 0xE0, 3, 0x0F, 0x80, 0x98, 0x0B, 0x7F, 0, 0, 0, 0, 0x03, 0x0D, 0x01, 0x02, 0xFF, 0xFF),
+            // BIOS: vendor, version, starting segment, release date, ROM size (FFh: extended, 32 MB), characteristics.
+            Add(data, 0, Bytes(1, 2, 0x00, 0xE0, 3, 0xFF, 0x80, 0x98, 0x0B, 0x7F, 0, 0, 0, 0, 0x03, 0x0D, 0x01, 0x02, 0xFF, 0xFF, 0x20, 0x00),
                 "Test BIOS Vendor", "T70 Ver. 01.02.03", "01/02/2026");
             // System: strings, UUID (first three fields little-endian), wake-up type, SKU, family.
             Add(data, 1, Bytes(1, 2, 3, 4, 0x33, 0x22, 0x11, 0x00, 0x55, 0x44, 0x77, 0x66, 0x88, 0x99, 0xAA, 0xBB, 0xCC, 0xDD, 0xEE, 0xFF, 6, 5, 6),
                 "Test Maker", "Test Book 840", "SBKPF", "5CG0000XYZ", "SKU_1234", "Test Family");
             // Baseboard: maker, product, version, serial, asset tag, features, location, chassis, type, no handles.
-            Add(data, 2, Bytes(1, 2, 3, 4, 5, 0x09, 6, 0x03, 0x00, 0x0A, 0), "Test Maker", "8724 Board", "KBC 01", "PXXXX0000", "Board Tag", "Main");
+            Add(data, 2, Bytes(1, 2, 3, 4, 5, 0x09, 6, 0x03, 0x00, 0x0A, 0), "Test Maker", boardProduct, "KBC 01", "PXXXX0000", "Board Tag", "Main");
             // Chassis: locked notebook (0x8A).
             Add(data, 3, Bytes(1, 0x8A, 2, 3, 4, 3, 3, 3, 3, 0, 0, 0, 0, 0, 1, 0, 0), "Test Maker", "Chassis V1", "CSN0001", "Chassis Tag");
             // Processor: socket, central, family 0xC6, maker, ID, version, voltage, clocks 100/4800/1800,
@@ -56,8 +56,8 @@ namespace HwCntlLib.Tests
             Add(data, 7, Bytes(1, 0x82, 0x01, 0xC0, 0x80, 0xC0, 0x80, 0x20, 0, 0x20, 0, 0, 6, 5, 9), "L3 Cache");
             // Physical memory array: system board, system memory, no ECC (3), 64 GiB, 2 devices.
             Add(data, 16, Bytes(3, 3, 3, 0x00, 0x00, 0x00, 0x04, 0xFE, 0xFF, 2, 0, 0, 0, 0, 0, 0, 0, 0, 0));
-            // Memory device: 16384 MB, locator "DIMM 0", type 7, speed 3200, maker, serial, asset, part, rank 2.
-            Add(data, 17, Bytes(0x00, 0x10, 0xFE, 0xFF, 64, 0, 64, 0, 0x00, 0x40, 0x0D, 0, 1, 2, 7, 0x80, 0x00, 0x80, 0x0C, 3, 4, 5, 6, 2,
+            // Memory device: 16384 MB, locator "DIMM 0", type DDR4 (1Ah), speed 3200, maker, serial, asset, part, rank 2.
+            Add(data, 17, Bytes(0x00, 0x10, 0xFE, 0xFF, 64, 0, 64, 0, 0x00, 0x40, 0x0D, 0, 1, 2, 0x1A, 0x80, 0x00, 0x80, 0x0C, 3, 4, 5, 6, 2,
                 0, 0, 0, 0, 0x80, 0x0C, 0xB0, 0x04, 0xB0, 0x04, 0xB0, 0x04),
                 "DIMM 0", "BANK 0", "Test Memory Maker", "M0001", "Mem Tag", "TM16G3200");
             Add(data, 11, Bytes(2), "OEM string one", "OEM string two");
