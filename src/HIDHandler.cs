@@ -61,7 +61,7 @@ namespace IXVEVO.Vision.HW.Cntrl
 
             deviceInfoData.cbSize = Marshal.SizeOf(typeof(SP_DEVICE_INTERFACE_DATA));
 
-            HidDevices = new HID_DEVICE[FindNumberDevices()];
+            HidDevices = new HID_DEVICE[FindNumberDevices(inComingGUID)];
 
             for (memberIndex = 0; DLLImports.SetupDiEnumDeviceInterfaces(SetupDIData.GetInstance().HardwareDeviceInfo,
                                                                          IntPtr.Zero,
@@ -94,7 +94,7 @@ namespace IXVEVO.Vision.HW.Cntrl
             return memberIndex;
         }
 
-        public static int FindNumberDevices()
+        public static int FindNumberDevices(Guid? deviceGuid = null)
         {
             int index = 0;
 
@@ -103,6 +103,7 @@ namespace IXVEVO.Vision.HW.Cntrl
 
             Guid hidGuid = new Guid();
             DLLImports.HidD_GetHidGuid(ref hidGuid);
+            hidGuid = deviceGuid ?? hidGuid;
 
             DLLImports.SetupDiDestroyDeviceInfoList(SetupDIData.GetInstance().HardwareDeviceInfo);
             SetupDIData.GetInstance().HardwareDeviceInfo = DLLImports.SetupDiGetClassDevs(ref hidGuid, IntPtr.Zero, IntPtr.Zero,
@@ -143,6 +144,14 @@ namespace IXVEVO.Vision.HW.Cntrl
                         deviceToReturn = HidDevicesToCheck[index];
                     }
                     index++;
+                }
+                // Only the returned device stays open.
+                foreach (HID_DEVICE device in HidDevicesToCheck)
+                {
+                    if (device.HidDevice != deviceToReturn.HidDevice)
+                    {
+                        DLLImports.CloseHandle(device.HidDevice);
+                    }
                 }
             }
             return deviceToReturn;
@@ -380,20 +389,21 @@ namespace IXVEVO.Vision.HW.Cntrl
             return rtnBool;
         }
 
-        public static byte[] Write(HID_DEVICE HidDevice)
+        public static byte[] Write(HID_DEVICE HidDevice, byte[] reportToDevice = null)
         {
-            return Write(HidDevice, IntPtr.Zero);
+            return Write(HidDevice, IntPtr.Zero, reportToDevice);
         }
 
-        public static byte[] Write(HID_DEVICE HidDevice, IntPtr overlapped)
+        // Writes reportToDevice, or a zero-filled output report when none is given.
+        public static byte[] Write(HID_DEVICE HidDevice, IntPtr overlapped, byte[] reportToDevice = null)
         {
-            byte[] rtnBytes = new byte[HidDevice.Caps.OutputReportByteLength];
+            byte[] rtnBytes = reportToDevice ?? new byte[HidDevice.Caps.OutputReportByteLength];
             UInt32 BytesWritten = 0;
 
             DLLImports.SetLogFileName(LogOut.GetLogFileName());
             DLLImports.SetLogSeverity((int)LogOut.SystemSeverityLevel());
 
-            DLLImports.WriteFile(HidDevice.HidDevice, rtnBytes, HidDevice.Caps.OutputReportByteLength, ref BytesWritten, overlapped);
+            DLLImports.WriteFile(HidDevice.HidDevice, rtnBytes, (uint)rtnBytes.Length, ref BytesWritten, overlapped);
 
             if (BytesWritten > 0)
             {

@@ -45,13 +45,19 @@ namespace HwCntlLib.Tests
             Guid hidGuid = new Guid("4d1e55b2-f16f-11cf-88cb-001111000030");
             Assert.Equal(2, HIDHandler.FindKnownDevicesByGUID(ref devices, hidGuid));
             Assert.Equal(0, HIDHandler.FindKnownDevicesByGUID(ref devices, Guid.NewGuid()));
+            Assert.Empty(devices);
         }
 
         [Fact]
         public void FindDeviceMatchesVendorAndProductIds()
         {
             Assert.Equal(Path.Combine(host.Folder, "receiver.dev"), Receiver().DevicePath);
-            Assert.Equal(Path.Combine(host.Folder, "keypad.dev"), HIDHandler.FindDevice(@"HID\VID_1234&PID_0042\1").DevicePath);
+            HID_DEVICE keypad = HIDHandler.FindDevice(@"HID\VID_1234&PID_0042\1");
+            Assert.Equal(Path.Combine(host.Folder, "keypad.dev"), keypad.DevicePath);
+            // The stand-in hands out the lowest free handle, so a handle left open to the receiver
+            // moves the keypad's next one.
+            DLLImports.CloseHandle(keypad.HidDevice);
+            Assert.Equal(keypad.HidDevice, HIDHandler.FindDevice(@"HID\VID_1234&PID_0042\1").HidDevice);
 
             HID_DEVICE absent = HIDHandler.FindDevice(@"HID\VID_046D&PID_C52C\1");
             Assert.Null(absent.DevicePath);
@@ -104,7 +110,9 @@ namespace HwCntlLib.Tests
             Assert.True(HIDHandler.Read(receiver, read));
             Assert.Equal("0123", Encoding.ASCII.GetString(read));
             Assert.Equal(new byte[8], HIDHandler.Write(receiver));
-            Assert.Equal("0123\0\0\0\0\0\0\0\0CDEF", File.ReadAllText(Path.Combine(host.Folder, "receiver.dev")));
+            byte[] report = Encoding.ASCII.GetBytes("wxyz");
+            Assert.Equal(report, HIDHandler.Write(receiver, report));
+            Assert.Equal("0123\0\0\0\0\0\0\0\0wxyz", File.ReadAllText(Path.Combine(host.Folder, "receiver.dev")));
             Assert.False(HIDHandler.Read(new HID_DEVICE(), read));
         }
     }
