@@ -169,13 +169,13 @@ namespace IXVEVO.Vision.HW.Cntrl
             if (!SetupApi.SetupDiCallClassInstaller(DiFunction.DiFuncChange, deviceInfoSet, ref deviceInfoObject))
             {
                 var lastError = Marshal.GetLastWin32Error();
-                if(lastError == -536870351)
+                if(lastError == (int)SetupApiError.NotDisableable)
                 {
                     LogOut.Error(22, string.Format("Unable to enable/disable ({0}, {1}). Try running the utility in a command prompt with Administrator privileges.", 
                         _deviceID, _deviceInstanceID), 0);
                     return false;
                 }
-                else if(lastError >= -536870400 && lastError <= -536870331)
+                else if(lastError >= (int)SetupApiError.NoAssociatedClass && lastError <= (int)SetupApiError.OnlyValidateViaAuthenticode)
                 {
                     LogOut.Error(23, string.Format("Unable to Disable/Enable device. SetupApiError={0}.", (SetupApiError)lastError),0);
                     return false;
