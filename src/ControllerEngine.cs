@@ -105,15 +105,15 @@ namespace IXVEVO.Vision.HW.Cntrl
 
             try
             {
-                var _guid = new Guid(_classGuid);
+                var classGuid = new Guid(_classGuid);
                 // Args: PnPGuid, null, null, DiGetClassFlags.DiGCF_PRESENT
                 SetupApi.SetLogFileName(LogOut.GetLogFileName());
-                deviceInfoSet = SetupApi.SetupDiGetClassDevs(ref _guid, null, IntPtr.Zero, SetupDiGetClassDevsFlags.DiGCF_PRESENT);
+                deviceInfoSet = SetupApi.SetupDiGetClassDevs(ref classGuid, null, IntPtr.Zero, SetupDiGetClassDevsFlags.DiGCF_PRESENT);
 
-                SetupDeviceInfo SetupDeviceInfo = new SetupDeviceInfo();
-                var deviceInfoData = SetupDeviceInfo.GetDeviceInfoData(deviceInfoSet);
+                SetupDeviceInfo setupDeviceInfo = new SetupDeviceInfo();
+                var deviceInfoData = setupDeviceInfo.GetDeviceInfoData(deviceInfoSet);
 
-                instanceIndex = SetupDeviceInfo.GetIndexOfInstance(deviceInfoSet, deviceInfoData, _deviceInstanceID);
+                instanceIndex = setupDeviceInfo.GetIndexOfInstance(deviceInfoSet, deviceInfoData, _deviceInstanceID);
                 if (instanceIndex != -1)
                 {
                     // Get a matching device info structure by InstanceID.
@@ -320,8 +320,8 @@ namespace IXVEVO.Vision.HW.Cntrl
 
             private void SerialiseData()
             {
-                var orginal = new System.Management.ManagementObjectSearcher(@"root\WMI", "SELECT * FROM MSSMBios_RawSMBiosTables");
-                foreach (System.Management.ManagementObject queryObj in orginal.Get())
+                var searcher = new System.Management.ManagementObjectSearcher(@"root\WMI", "SELECT * FROM MSSMBios_RawSMBiosTables");
+                foreach (System.Management.ManagementObject queryObj in searcher.Get())
                 {
                     _data = queryObj["SMBiosData"] as byte[];
                     var count = (uint)queryObj["Size"];
@@ -439,12 +439,12 @@ namespace IXVEVO.Vision.HW.Cntrl
             }
             int parsePartialData(int index)
             {
-                int typeLen = _data[index];
+                int tableType = _data[index];
                 int offset = _data[index + 1];
                 int count = 1;
                 string[] strTable = new string[256];
 
-                if (typeLen == 1)
+                if (tableType == 1)
                 {
                     this.UUID = GetUUID(index);
                 }
@@ -484,17 +484,17 @@ namespace IXVEVO.Vision.HW.Cntrl
                     { 2, handleBaseBoard },
                     { 3, handleChassis },
                     { 4, handleProcessorInfo},
-                    { 7, handleL1Cache},
+                    { 7, handleCache},
                     { 16, handleMemoryArrays},
                     { 17, handleMemoryDevices},
-                    { 208, handleDdaDualChannelExample},
+                    { 208, handleDdaDualChannel},
                     { 0, handleBiosInformation },
                     { 11, handleOemStrings }
                 };
 
-                if (actions.ContainsKey(typeLen))
+                if (actions.ContainsKey(tableType))
                 {
-                    actions[typeLen].Invoke(index, strTable, count);
+                    actions[tableType].Invoke(index, strTable, count);
                 }
 
                 return next;
@@ -666,24 +666,23 @@ namespace IXVEVO.Vision.HW.Cntrl
                 }
             }
 
-            void handleL1Cache(int index, string[] strTable, int count)
+            void handleCache(int index, string[] strTable, int count)
             {
-                byte UnlockBit = (byte)(_data[index + 5] & 0x7);
-                string UnlockBit_str = "L" + (UnlockBit + 1);
+                byte cacheLevel = (byte)(_data[index + 5] & 0x7);
                 string Size;
 
                 if (_data[index + 9] + _data[index + 10] == 0)
                 {
 
-                    if (UnlockBit == 0)
+                    if (cacheLevel == 0)
                     {
                         L1Cache.Add("L1 not Supported");
                     }
-                    else if (UnlockBit == 1)
+                    else if (cacheLevel == 1)
                     {
                         L2Cache.Add("L2 not Supported");
                     }
-                    else if (UnlockBit == 2)
+                    else if (cacheLevel == 2)
                     {
                         L3Cache.Add("L3 not Supported");
                     }
@@ -691,15 +690,15 @@ namespace IXVEVO.Vision.HW.Cntrl
                 else
                 {
                     Size = decodeCacheSize(_data[index + 9], _data[index + 10]);
-                    if (UnlockBit == 0)
+                    if (cacheLevel == 0)
                     {
                         L1Cache.Add(Size);
                     }
-                    else if (UnlockBit == 1)
+                    else if (cacheLevel == 1)
                     {
                         L2Cache.Add(Size);
                     }
-                    else if (UnlockBit == 2)
+                    else if (cacheLevel == 2)
                     {
                         L3Cache.Add(Size);
                     }
@@ -719,8 +718,8 @@ namespace IXVEVO.Vision.HW.Cntrl
             void handleMemoryArrays(int index, string[] strTable, int count)
             {
                 // Memory Error Correction codes, from 01h.
-                string[] badType = new string[] { "Memory Type Unknown", "Other", "Unknown", "None", "Parity", "Single-bit ECC", "Multi-bit ECC", "CRC" };
-                var TypeStr = GetMemoryType(badType, badType.Length, _data[index + 6]);
+                string[] errorCorrectionTypes = new string[] { "Memory Type Unknown", "Other", "Unknown", "None", "Parity", "Single-bit ECC", "Multi-bit ECC", "CRC" };
+                var TypeStr = GetMemoryType(errorCorrectionTypes, errorCorrectionTypes.Length, _data[index + 6]);
                 ECC.Add(TypeStr);
                 uint MaxMemoryCapabilityVal = getDword(_data, index + 7);
                 uint MaxMemoryCapability = MaxMemoryCapabilityVal;
@@ -766,14 +765,14 @@ namespace IXVEVO.Vision.HW.Cntrl
                 }
                 else if (SizeValTmp == 0x7FFF)
                 {
-                    var ExtendedSize = getDword(_data, (int)(index + 28));
+                    var ExtendedSize = getDword(_data, index + 28);
                     ExtendedSize = ExtendedSize & 0x7FFFFFFF;
                     SizeVal = ExtendedSize.ToString();
                 }
                 else
                 {
-                    var MemSpeedVal = SizeValTmp & 0x7FFF;
-                    SizeVal = MemSpeedVal.ToString();
+                    var MemSizeVal = SizeValTmp & 0x7FFF;
+                    SizeVal = MemSizeVal.ToString();
                 }
 
                 var Location = strTable[_data[index + 16]].Length > 0 ?
@@ -790,7 +789,7 @@ namespace IXVEVO.Vision.HW.Cntrl
                 };
                 if (_data[index + 1] > 21)
                 {
-                    SpeedVal = getWord(_data, (int)(index + 21));
+                    SpeedVal = getWord(_data, index + 21);
                     memory.Speed = (UInt16)SpeedVal;
                 }
                 var Manufacturer = strTable[_data[index + 23]];
@@ -805,26 +804,26 @@ namespace IXVEVO.Vision.HW.Cntrl
                 }
             }
 
-            void handleDdaDualChannelExample(int index, string[] strTable, int count)
+            void handleDdaDualChannel(int index, string[] strTable, int count)
             {
                 DDADualChannelMemory = _data[index + 4];
             }
 
             void handleBiosInformation(int index, string[] strTable, int count)
             {
-                UInt16 BiosStartingAddress = getWord(_data, index + 2);
-                var characchar = getQword(_data, index + 10);
+                UInt16 handle = getWord(_data, index + 2);
+                var characteristics = getQword(_data, index + 10);
                 Bios = new SysBios
                 {
                     Length = _data[index + 1].ToString(),
-                    Handle = BiosStartingAddress,
+                    Handle = handle,
                     Vendor = strTable[_data[index + 4]],
                     BiosVersion = strTable[_data[index + 5]],
                     BiosReleaseDate = strTable[_data[index + 8]],
                     // In K: 64K * (n + 1), or for FFh the extended size at 18h (bits 13:0, in MB, or in GB when bits 15:14 are 01b).
                     BiosROMSize = (_data[index + 9] != 0xFF || _data[index + 1] < 0x1A ? (_data[index + 9] + 1) * 64L
                         : (getWord(_data, index + 0x18) & 0x3FFF) * (getWord(_data, index + 0x18) >> 14 == 1 ? 1024L * 1024 : 1024)).ToString(),
-                    BiosCharacteristics = characchar
+                    BiosCharacteristics = characteristics
                 };
             }
         }
