@@ -95,7 +95,7 @@ namespace IXVEVO.Vision.HW.Cntrl
         }
 
         #region Controller Provider Methods
-        // Methods that are visieable to the Executable
+        // Methods that are visible to the Executable
 
         // Get Active Scheme
         public Guid GetActivePowerScheme()
@@ -545,7 +545,7 @@ namespace IXVEVO.Vision.HW.Cntrl
             SMBIOSdata SMBIOS = new SMBIOSdata();
 
             // get enums list
-            var phyObjectTypes = Enum.GetValues(typeof(SMBIOSTableType.SMBIOSTableTypes));
+            var tableTypes = Enum.GetValues(typeof(SMBIOSTableType.SMBIOSTableTypes));
             SMBIOSTableType.SMBIOSTableTypes enumKeyName;
             // When keyName names no member, enumKeyName holds the enum's zero value; IndexOf then
             // returns its position, or -1 if zero is not a member, and -1 never equals a byte
@@ -553,24 +553,24 @@ namespace IXVEVO.Vision.HW.Cntrl
             Enum.TryParse(keyName, out enumKeyName);
 
             // get enum string index
-            int wish = Array.IndexOf(phyObjectTypes, enumKeyName);
+            int tableType = Array.IndexOf(tableTypes, enumKeyName);
             // Call needs to set the object here
             List<SMBIOStable> tables = SMBIOS.GetTables();
 
             // Starts as an empty table so GetRequiredField always receives an object; if no table
             // matches, it stays empty with type 0 and empty arrays.
-            SMBIOStable OEMString = new SMBIOStable();
+            SMBIOStable table = new SMBIOStable();
             // The first table of the wanted type wins, and later tables of the same type are
             // ignored.
             for (int i = 0; i < tables.Count; ++i)
             {
-                if (tables[i].m_bTableType == wish)
+                if (tables[i].m_bTableType == tableType)
                 {
-                    OEMString = tables[i];
+                    table = tables[i];
                     break;
                 }
             }
-            return SMBIOS.GetRequiredField(OEMString, fieldName);
+            return SMBIOS.GetRequiredField(table, fieldName);
         }
         #endregion
 
